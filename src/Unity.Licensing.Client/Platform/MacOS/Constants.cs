@@ -1,0 +1,6 @@
+namespace Unity.Licensing.Platform.MacOS;
+
+internal class Constants
+{
+    internal const string SecurityLibrary = "/System/Library/Frameworks/Security.framework/Security";
+}

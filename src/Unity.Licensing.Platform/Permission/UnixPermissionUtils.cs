@@ -1,0 +1,64 @@
+using System.IO;
+using System.Runtime.Versioning;
+using Microsoft.Extensions.Logging;
+
+namespace Unity.Licensing.Platform.Permissions;
+
+
+[SupportedOSPlatform("Linux")]
+[SupportedOSPlatform("MacOS")]
+public static class UnixPermissionUtils
+{
+    public static void SetPermission(string path, UnixFileMode fileMode, UnixFileMode folderMode, bool doRecursiveCheck)
+    {
+        var needToChangeFiles = !CheckPermissionInternal(path, fileMode, folderMode, doRecursiveCheck);
+
+        if (needToChangeFiles)
+            File.SetUnixFileMode(path, fileMode);
+    }
+
+    public static bool CheckPermissionInternal(string path, UnixFileMode fileMode, UnixFileMode folderMode, bool doRecursiveCheck)
+    {
+        //if recursive check on files and folders
+        if (doRecursiveCheck)
+            return CheckPermissionRecursive(path, fileMode);
+        
+        //if not recursive, either folder or file
+        var filePermissions = File.GetUnixFileMode(path);
+
+        if (File.Exists(path))
+        {
+            return filePermissions.HasFlag(fileMode);
+        }
+        else
+        {//when folder, execute flags is required
+            return filePermissions.HasFlag(folderMode);
+        }
+    }
+
+    private static bool CheckPermissionRecursive(string path, UnixFileMode mode)
+    {
+        if (!File.GetUnixFileMode(path).HasFlag(mode))
+        {
+            return false;
+        }
+
+        foreach (var directory in Directory.EnumerateDirectories(path))
+        {
+            if (!CheckPermissionRecursive(directory, mode))
+            {
+                return false;
+            }
+        }
+
+        foreach (var file in Directory.EnumerateFiles(path))
+        {
+            if (File.GetUnixFileMode(file) != mode)
+            {
+                return false;
+            }
+        }
+
+        return true;
+    }
+}

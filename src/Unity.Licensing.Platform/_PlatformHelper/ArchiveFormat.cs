@@ -1,0 +1,8 @@
+namespace Unity.Licensing.Platform
+{
+    public enum ArchiveFormat
+    {
+        Zip,
+        GZip,
+    }
+}

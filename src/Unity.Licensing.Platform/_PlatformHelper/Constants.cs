@@ -1,0 +1,9 @@
+using System.Security.Cryptography;
+
+namespace Unity.Licensing.Platform
+{
+    public static class Constants
+    {
+        public const string DisableFileWatcherEnvVar = "UNITY_LICENSING_DISABLE_FILE_WATCHER";
+    }
+}

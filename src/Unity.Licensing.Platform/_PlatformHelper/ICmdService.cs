@@ -1,0 +1,7 @@
+namespace Unity.Licensing.Platform
+{
+    public interface ICmdService
+    {
+        int RunInBash(string cmd, out string output);
+    }
+}
