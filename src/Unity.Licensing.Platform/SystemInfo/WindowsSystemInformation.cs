@@ -8,6 +8,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Unity.Licensing.Platform.Windows;
 using Win32Exception = System.ComponentModel.Win32Exception;
+using EnumerationOptions = System.Management.EnumerationOptions;
 
 namespace Unity.Licensing.Platform.SystemInfo
 {
