@@ -57,9 +57,7 @@ public sealed partial class Authorization
 
     static unsafe void Allocate(ref AuthorizationItemSet set, int capacity)
     {
-        var size = sizeof(AuthorizationItem) * capacity;
-        set.ptrToAuthorization = (AuthorizationItem*)Marshal.AllocHGlobal(size);
-        new Span<byte>(set.ptrToAuthorization, size).Clear();
+        set.ptrToAuthorization = (AuthorizationItem*)Marshal.AllocHGlobal(sizeof(AuthorizationItem) * capacity);
     }
 
     static unsafe void Add(ref AuthorizationItemSet set, string key, string value)
