@@ -54,20 +54,6 @@ public class LinuxPermissionHelper : IPermissionHelper
 
     public void SetFolderPermissions(string folderPath)
     {
-        if (m_Command.ApplyRecursive)
-        {
-            IFileSystem.ApplyActionToAllDirAndFiles(folderPath,
-                p =>
-                {
-                    File.SetUnixFileMode(p,
-                        File.Exists(p)
-                            ? m_Command.FileUnixPermission
-                            : m_Command.FolderUnixPermission);
-                });
-        }
-        else
-        {
-            UnixPermissionUtils.SetPermission(folderPath, m_Command.FolderUnixPermission, m_Command.FolderUnixPermission, false);
-        }
+        UnixPermissionUtils.SetFolderPermission(folderPath, m_Command.FileUnixPermission, m_Command.FolderUnixPermission, m_Command.ApplyRecursive);
     }
 }

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Runtime.Versioning;
 using Microsoft.Extensions.Logging;
 using Unity.Licensing.Infrastructure;
@@ -34,14 +33,7 @@ public class OsxPermissionHelper : IPermissionHelper
 
     public void SetFolderPermissions(string folderPath)
     {
-        if (!m_Command.ApplyRecursive)
-        {
-            UnixPermissionUtils.SetPermission(folderPath, m_Command.FolderUnixPermission, m_Command.FolderUnixPermission, false);
-            return;
-        }
-
-        IFileSystem.ApplyActionToAllDirAndFiles(folderPath,
-            p => File.SetUnixFileMode(p, File.Exists(p) ? m_Command.FileUnixPermission : m_Command.FolderUnixPermission));
+        UnixPermissionUtils.SetFolderPermission(folderPath, m_Command.FileUnixPermission, m_Command.FolderUnixPermission, m_Command.ApplyRecursive);
     }
 
     public bool CheckIfPermissionsSet(string path)

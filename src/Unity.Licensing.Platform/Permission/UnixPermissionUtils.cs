@@ -1,6 +1,7 @@
 using System.IO;
 using System.Runtime.Versioning;
 using Microsoft.Extensions.Logging;
+using Unity.Licensing.Platform.FileSystem;
 
 namespace Unity.Licensing.Platform.Permissions;
 
@@ -15,6 +16,28 @@ public static class UnixPermissionUtils
 
         if (needToChangeFiles)
             File.SetUnixFileMode(path, fileMode);
+    }
+
+    /// <summary>
+    /// Sets the folder mode on a folder; when recursive, the folder mode on it and its sub-folders and the file mode on its files.
+    /// </summary>
+    public static void SetFolderPermission(string folderPath, UnixFileMode fileMode, UnixFileMode folderMode, bool recursive)
+    {
+        if (recursive)
+        {
+            IFileSystem.ApplyActionToAllDirAndFiles(folderPath,
+                p =>
+                {
+                    File.SetUnixFileMode(p,
+                        File.Exists(p)
+                            ? fileMode
+                            : folderMode);
+                });
+        }
+        else
+        {
+            SetPermission(folderPath, folderMode, folderMode, false);
+        }
     }
 
     public static bool CheckPermissionInternal(string path, UnixFileMode fileMode, UnixFileMode folderMode, bool doRecursiveCheck)
