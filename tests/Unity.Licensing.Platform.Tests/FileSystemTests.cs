@@ -66,14 +66,8 @@ public sealed class FileSystemTests : IDisposable
     private static DirectoryUpdateEventArgs WaitFor(BlockingCollection<DirectoryUpdateEventArgs> updates,
         Func<DirectoryUpdateEventArgs, bool> match)
     {
-        var deadline = DateTime.UtcNow.AddSeconds(10);
-        while (updates.TryTake(out var update, deadline - DateTime.UtcNow > TimeSpan.Zero ? deadline - DateTime.UtcNow : TimeSpan.Zero))
-        {
-            if (match(update))
-                return update;
-        }
-
-        throw new TimeoutException("no matching directory update");
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+        return updates.GetConsumingEnumerable(timeout.Token).First(match);
     }
 
     private static void RewriteInPlace(string path, string text)
