@@ -26,25 +26,25 @@ public sealed partial class Authorization
             {
                 if (parameters != null)
                 {
-                    Allocate(ref rights, 3);
+                    Allocate(ref rights, 1);
                     Add(ref rights, k_RightExecute, parameters.PathToSystemPrivilegeTool);
-                    Add(ref rights, k_Prompt, parameters.Prompt);
-                    Add(ref rights, k_Icon, parameters.IconPath);
                 }
 
-                if (environment != null)
+                if (parameters != null || environment != null)
                 {
-                    Allocate(ref env, 3);
-                    Add(ref env, k_Username, environment.Username);
-                    Add(ref env, k_Password, environment.Password);
-                    if (environment.AddToSharedCredentialPool)
+                    Allocate(ref env, 5);
+                    Add(ref env, k_Prompt, parameters?.Prompt);
+                    Add(ref env, k_Icon, parameters?.IconPath);
+                    Add(ref env, k_Username, environment?.Username);
+                    Add(ref env, k_Password, environment?.Password);
+                    if (environment?.AddToSharedCredentialPool == true)
                     {
                         EncodeString(ref env.ptrToAuthorization[env.count++], k_Shared, null);
                     }
                 }
 
                 NativeMethods.AuthorizationCreate(parameters == null ? null : &rights,
-                    environment == null ? null : &env, flags, out var handle);
+                    parameters == null && environment == null ? null : &env, flags, out var handle);
                 return new Authorization(handle);
             }
             finally
@@ -57,7 +57,9 @@ public sealed partial class Authorization
 
     static unsafe void Allocate(ref AuthorizationItemSet set, int capacity)
     {
-        set.ptrToAuthorization = (AuthorizationItem*)Marshal.AllocHGlobal(sizeof(AuthorizationItem) * capacity);
+        var size = sizeof(AuthorizationItem) * capacity;
+        set.ptrToAuthorization = (AuthorizationItem*)Marshal.AllocHGlobal(size);
+        new Span<byte>(set.ptrToAuthorization, size).Clear();
     }
 
     static unsafe void Add(ref AuthorizationItemSet set, string key, string value)
