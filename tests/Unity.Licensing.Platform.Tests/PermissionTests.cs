@@ -68,6 +68,22 @@ public sealed class PermissionTests : IDisposable
         Assert.True(m_Factory.Create(command).CheckIfPermissionsSet(m_Temp.Combine("root")));
     }
 
+    [Fact]
+    public void RecursiveCheck_FailsOnASubFolderWithoutTheFolderMode_AndRecursiveSetMendsIt()
+    {
+        var root = m_Temp.Combine("root");
+        Directory.CreateDirectory(m_Temp.Combine("root", "sub"));
+        var command = GroupCommand().WithRecursive();
+        var helper = m_Factory.Create(command);
+        helper.SetFolderPermissions(root);
+        File.SetUnixFileMode(m_Temp.Combine("root", "sub"), command.FileUnixPermission);
+
+        Assert.False(helper.CheckIfPermissionsSet(root));
+        UnixPermissionUtils.SetPermission(root, command.FileUnixPermission, command.FolderUnixPermission, true);
+        Assert.Equal("775", Mode(m_Temp.Combine("root", "sub")));
+        Assert.True(helper.CheckIfPermissionsSet(root));
+    }
+
     private sealed class HelperFactory(IPermissionHelper helper) : IPermissionHelperFactory
     {
         public IPermissionHelper Create<T>(T cmd) where T : PermissionCommand => helper;
@@ -75,7 +91,7 @@ public sealed class PermissionTests : IDisposable
 
     // A file system where nothing exists and creating is refused.
     private static (PermissionService, Double<IPermissionHelper>, Double<IFileSystem>) RefusingService(
-        Result elevatedFolderResult, bool canWrite)
+        Result elevatedFolderResult, bool canWrite, bool setRefused = false)
     {
         var (fileSystem, fileSystemDouble) = Double<IFileSystem>.Create(name => name switch
         {
@@ -85,7 +101,8 @@ public sealed class PermissionTests : IDisposable
         });
         var (helper, helperDouble) = Double<IPermissionHelper>.Create(name =>
             name == nameof(IPermissionHelper.CreateFolderWithElevatedPermissions) ? elevatedFolderResult
-            : name.EndsWith("WithElevatedPermissions") ? Result.Ok() : null);
+            : name.EndsWith("WithElevatedPermissions") ? Result.Ok()
+            : setRefused ? throw new UnauthorizedAccessException() : null);
         var service = new PermissionService(fileSystem, new HelperFactory(helper), NullLogger<PermissionService>.Instance);
         return (service, helperDouble, fileSystemDouble);
     }
@@ -100,6 +117,19 @@ public sealed class PermissionTests : IDisposable
         Assert.True(result.IsSuccess);
         Assert.Equal(
             new[] { "CreateFolderWithElevatedPermissions", "SetFolderPermissions", "CreateFileWithElevatedPermissions", "SetFilePermissions" },
+            helper.Calls);
+    }
+
+    [Fact]
+    public void RefusedSetAfterElevatedCreate_SetsWithElevatedPermissions()
+    {
+        var (service, helper, _) = RefusingService(Result.Ok(), canWrite: false, setRefused: true);
+
+        var result = service.EnsureFolderWithPermission(m_Temp.Combine("dir"), GroupCommand());
+
+        Assert.True(result.IsSuccess);
+        Assert.Equal(
+            new[] { "CreateFolderWithElevatedPermissions", "SetFolderPermissions", "SetFolderPermissionWithElevatedPermissions" },
             helper.Calls);
     }
 

@@ -92,8 +92,15 @@ namespace Unity.Licensing.Platform.Permissions
                 return shouldAskForElevatedPermission.Invoke()
                     ? createWithElevatedPermission.Invoke().OnSuccess(() =>
                     {
-                        setPermission.Invoke();
-                        return Result.Ok();
+                        try
+                        {
+                            setPermission.Invoke();
+                            return Result.Ok();
+                        }
+                        catch (UnauthorizedAccessException)
+                        {
+                            return setPermissionWithElevatedPermission();
+                        }
                     })
                     : Result.Ok();
             }

@@ -14,7 +14,9 @@ public static class UnixPermissionUtils
     {
         var needToChangeFiles = !CheckPermissionInternal(path, fileMode, folderMode, doRecursiveCheck);
 
-        if (needToChangeFiles)
+        if (needToChangeFiles && doRecursiveCheck)
+            SetFolderPermission(path, fileMode, folderMode, true);
+        else if (needToChangeFiles)
             File.SetUnixFileMode(path, fileMode);
     }
 
@@ -44,7 +46,7 @@ public static class UnixPermissionUtils
     {
         //if recursive check on files and folders
         if (doRecursiveCheck)
-            return CheckPermissionRecursive(path, fileMode);
+            return CheckPermissionRecursive(path, fileMode, folderMode);
         
         //if not recursive, either folder or file
         var filePermissions = File.GetUnixFileMode(path);
@@ -59,16 +61,16 @@ public static class UnixPermissionUtils
         }
     }
 
-    private static bool CheckPermissionRecursive(string path, UnixFileMode mode)
+    private static bool CheckPermissionRecursive(string path, UnixFileMode mode, UnixFileMode folderMode)
     {
-        if (!File.GetUnixFileMode(path).HasFlag(mode))
+        if (!File.GetUnixFileMode(path).HasFlag(folderMode))
         {
             return false;
         }
 
         foreach (var directory in Directory.EnumerateDirectories(path))
         {
-            if (!CheckPermissionRecursive(directory, mode))
+            if (!CheckPermissionRecursive(directory, mode, folderMode))
             {
                 return false;
             }
