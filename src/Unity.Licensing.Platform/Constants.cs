@@ -1,5 +1,3 @@
-using System.Security.Cryptography;
-
 namespace Unity.Licensing.Platform
 {
     public static class Constants

@@ -1,7 +1,6 @@
 namespace Unity.Licensing.Platform.MacOS
 {
     using System;
-    using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
     public partial class FrameworkLoader : IDisposable

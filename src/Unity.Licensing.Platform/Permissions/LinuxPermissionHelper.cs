@@ -2,7 +2,6 @@ using System.IO;
 using System.Runtime.Versioning;
 using Microsoft.Extensions.Logging;
 using Unity.Licensing.Infrastructure;
-using Unity.Licensing.Platform.FileSystem;
 
 namespace Unity.Licensing.Platform.Permissions;
 

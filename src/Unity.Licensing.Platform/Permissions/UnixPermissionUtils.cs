@@ -1,6 +1,5 @@
 using System.IO;
 using System.Runtime.Versioning;
-using Microsoft.Extensions.Logging;
 using Unity.Licensing.Platform.FileSystem;
 
 namespace Unity.Licensing.Platform.Permissions;

@@ -1,13 +1,10 @@
-using System.Collections;
 using System.Globalization;
 using System.Management;
-using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using System.Text;
 using System.Text.RegularExpressions;
 using Unity.Licensing.Platform.Windows;
-using Win32Exception = System.ComponentModel.Win32Exception;
 using EnumerationOptions = System.Management.EnumerationOptions;
 
 namespace Unity.Licensing.Platform.SystemInfo

@@ -1,7 +1,6 @@
 namespace Unity.Licensing.Platform.MacOS.Interop;
 
 using System;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 internal static partial class CoreFoundation
@@ -56,7 +55,7 @@ internal static partial class CoreFoundation
         {
             data.DangerousAddRef(ref addedRef);
             return System.Text.Encoding.UTF8.GetString(
-                (byte*)CFDataGetBytePtr(data), CFDataGetLength(data).ToInt32());
+                CFDataGetBytePtr(data), CFDataGetLength(data).ToInt32());
         }
         finally
         {
