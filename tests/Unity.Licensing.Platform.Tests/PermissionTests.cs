@@ -90,16 +90,16 @@ public sealed class PermissionTests : IDisposable
     }
 
     // A file system where nothing exists and creating is refused.
-    private static (PermissionService, Double<IPermissionHelper>, Double<IFileSystem>) RefusingService(
+    private static (PermissionService, TestDouble<IPermissionHelper>, TestDouble<IFileSystem>) RefusingService(
         Result elevatedFolderResult, bool canWrite, bool setRefused = false)
     {
-        var (fileSystem, fileSystemDouble) = Double<IFileSystem>.Create(name => name switch
+        var (fileSystem, fileSystemDouble) = TestDouble<IFileSystem>.Create(name => name switch
         {
             nameof(IFileSystem.HasAuthorizationToWriteToPath) => canWrite,
             nameof(IFileSystem.DirectoryExists) or nameof(IFileSystem.FileExists) => false,
             _ => throw new UnauthorizedAccessException(),
         });
-        var (helper, helperDouble) = Double<IPermissionHelper>.Create(name =>
+        var (helper, helperDouble) = TestDouble<IPermissionHelper>.Create(name =>
             name == nameof(IPermissionHelper.CreateFolderWithElevatedPermissions) ? elevatedFolderResult
             : name.EndsWith("WithElevatedPermissions") ? Result.Ok()
             : setRefused ? throw new UnauthorizedAccessException() : null);

@@ -11,7 +11,7 @@ public class PlatformTests
     public void RuntimeInfo_IsLinuxHere_AndTheFactoryRefusesAnUnknownPlatform()
     {
         var runtimeInfo = new RuntimeInfo();
-        var unknown = Double<IRuntimeInfo>.Create(name => name == "get_OSVersion" ? "unknown" : false).Proxy;
+        var unknown = TestDouble<IRuntimeInfo>.Create(name => name == "get_OSVersion" ? "unknown" : false).Proxy;
         var command = PermissionCommand.Make(runtimeInfo);
 
         Assert.True(runtimeInfo.IsLinux);

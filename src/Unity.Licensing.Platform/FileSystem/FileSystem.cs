@@ -178,10 +178,10 @@ namespace Unity.Licensing.Platform.FileSystem
 
         public void DirectoryReplace(string sourceDirPath, string destDirPath, bool copySubDirs, bool overrideFile)
         {
-            var src_allSubFileAndDirFromSource = Directory.GetFileSystemEntries(sourceDirPath, "*", SearchOption.AllDirectories).ToList();
+            var allSubFileAndDirFromSource = Directory.GetFileSystemEntries(sourceDirPath, "*", SearchOption.AllDirectories).ToList();
             var allSubFileAndDirFromDest = Directory.GetFileSystemEntries(destDirPath, "*", SearchOption.AllDirectories).ToList();
             var extraFileAndDirInDest =
-                allSubFileAndDirFromDest.Where(x => !src_allSubFileAndDirFromSource.Select(y => y.Remove(0, sourceDirPath.Length)).Contains(x.Remove(0, destDirPath.Length))).ToList();
+                allSubFileAndDirFromDest.Where(x => !allSubFileAndDirFromSource.Select(y => y.Remove(0, sourceDirPath.Length)).Contains(x.Remove(0, destDirPath.Length))).ToList();
             DirectoryCopy(sourceDirPath, destDirPath, copySubDirs, overrideFile);
 
             extraFileAndDirInDest.ForEach(x =>
@@ -247,9 +247,9 @@ namespace Unity.Licensing.Platform.FileSystem
             }
         }
 
-        public IFileProvider GetFileProvider(string root, ExclusionFilters filers = ExclusionFilters.Sensitive)
+        public IFileProvider GetFileProvider(string root, ExclusionFilters filters = ExclusionFilters.Sensitive)
         {
-            return new PhysicalFileProvider(root, filers);
+            return new PhysicalFileProvider(root, filters);
         }
     }
 }

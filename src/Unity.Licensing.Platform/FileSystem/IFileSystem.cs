@@ -188,7 +188,7 @@ namespace Unity.Licensing.Platform.FileSystem
         /// </summary>
         /// <param name="root">The root path for files the file provider will serve.</param>
         /// <returns>The file provider.</returns>
-        IFileProvider GetFileProvider(string root, ExclusionFilters filers = ExclusionFilters.Sensitive);
+        IFileProvider GetFileProvider(string root, ExclusionFilters filters = ExclusionFilters.Sensitive);
 
         // Applies an action to the given path and to all its directories and files recursively.
         public static void ApplyActionToAllDirAndFiles(string path, Action<string> action)

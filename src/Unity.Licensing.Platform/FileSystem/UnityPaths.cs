@@ -186,9 +186,9 @@ namespace Unity.Licensing.Platform.FileSystem
                 throw new ArgumentNullException(nameof(mutexName));
             }
 
-            string mutextPath = mutexName.Trim(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '.');
+            string mutexPath = mutexName.Trim(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '.');
 
-            return @"Global\" + mutextPath;
+            return @"Global\" + mutexPath;
         }
     }
 }

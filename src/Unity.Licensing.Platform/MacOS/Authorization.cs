@@ -39,7 +39,7 @@ public sealed partial class Authorization
                     Add(ref env, k_Password, environment?.Password);
                     if (environment?.AddToSharedCredentialPool == true)
                     {
-                        EncodeString(ref env.ptrToAuthorization[env.count++], k_Shared, null);
+                        EncodeString(ref env.items[env.count++], k_Shared, null);
                     }
                 }
 
@@ -58,15 +58,15 @@ public sealed partial class Authorization
     static unsafe void Allocate(ref AuthorizationItemSet set, int capacity)
     {
         var size = sizeof(AuthorizationItem) * capacity;
-        set.ptrToAuthorization = (AuthorizationItem*)Marshal.AllocHGlobal(size);
-        new Span<byte>(set.ptrToAuthorization, size).Clear();
+        set.items = (AuthorizationItem*)Marshal.AllocHGlobal(size);
+        new Span<byte>(set.items, size).Clear();
     }
 
     static unsafe void Add(ref AuthorizationItemSet set, string key, string value)
     {
         if (value != null)
         {
-            EncodeString(ref set.ptrToAuthorization[set.count++], key, value);
+            EncodeString(ref set.items[set.count++], key, value);
         }
     }
 }

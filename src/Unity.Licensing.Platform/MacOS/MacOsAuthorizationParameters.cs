@@ -42,29 +42,29 @@ internal struct AuthorizationItem
 internal struct AuthorizationItemSet
 {
     public int count;
-    public unsafe AuthorizationItem* ptrToAuthorization;
+    public unsafe AuthorizationItem* items;
 
     public unsafe AuthorizationItemSet()
     {
         count = 0;
-        ptrToAuthorization = null;
+        items = null;
     }
 
     public void dtor()
     {
         unsafe
         {
-            if (ptrToAuthorization == null)
+            if (items == null)
             {
                 return;
             }
 
             for (var i = 0; i < count; i++)
             {
-                ptrToAuthorization[i].dtor();
+                items[i].dtor();
             }
 
-            Marshal.FreeHGlobal((IntPtr)ptrToAuthorization);
+            Marshal.FreeHGlobal((IntPtr)items);
         }
     }
 }

@@ -7,9 +7,9 @@ using System.Runtime.Versioning;
 [SupportedOSPlatform("MacOS")]
 public static class OsxNativeBindings
 {
-    public static int CreateLicenseDirectory(string str)
+    public static int CreateLicenseDirectory(string path)
     {
-        var command = new[] { "-m", "777", "-p" , str};
+        var command = new[] { "-m", "777", "-p" , path};
         return OsxNativeBindings.ExecuteWithPrivilege("/bin/mkdir", command);
     }
 

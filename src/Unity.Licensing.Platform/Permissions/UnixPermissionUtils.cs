@@ -60,7 +60,7 @@ public static class UnixPermissionUtils
         }
     }
 
-    private static bool CheckPermissionRecursive(string path, UnixFileMode mode, UnixFileMode folderMode)
+    private static bool CheckPermissionRecursive(string path, UnixFileMode fileMode, UnixFileMode folderMode)
     {
         if (!File.GetUnixFileMode(path).HasFlag(folderMode))
         {
@@ -69,7 +69,7 @@ public static class UnixPermissionUtils
 
         foreach (var directory in Directory.EnumerateDirectories(path))
         {
-            if (!CheckPermissionRecursive(directory, mode, folderMode))
+            if (!CheckPermissionRecursive(directory, fileMode, folderMode))
             {
                 return false;
             }
@@ -77,7 +77,7 @@ public static class UnixPermissionUtils
 
         foreach (var file in Directory.EnumerateFiles(path))
         {
-            if (File.GetUnixFileMode(file) != mode)
+            if (File.GetUnixFileMode(file) != fileMode)
             {
                 return false;
             }
