@@ -14,7 +14,7 @@ namespace Unity.Licensing.Platform
         bool IsLinux { get; }
 
         /// <summary>
-        /// Returns true is the OS version is Windows 10 or greater
+        /// Returns true if the OS version is Windows 10 or greater
         /// </summary>
         bool IsWindows10OrGreater { get; }
 

@@ -133,7 +133,7 @@ namespace Unity.Licensing.Platform.FileSystem
 
         private bool TryComputeFileHash(string filePath, out byte[] fileHash)
         {
-            fileHash = new byte[20];
+            fileHash = new byte[SHA1.HashSizeInBytes];
             // Limit the number of retries with a fall back
             int maxRetries = 3;
             int retryCount = 1;

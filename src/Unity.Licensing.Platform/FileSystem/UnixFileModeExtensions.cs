@@ -14,7 +14,7 @@ namespace Unity.Licensing.Platform.FileSystem
         /// See this: https://github.com/dotnet/runtime/blob/main/src/libraries/System.Runtime/src/System/IO/UnixFileMode.cs
         /// </summary>
         /// <param name="mode">The file mode</param>
-        /// <returns>An iunt converted to a string</returns>
+        /// <returns>An int converted to a string</returns>
         public static string ToOctalString(this UnixFileMode mode)
         {
             var ownerPermission = (mode.HasFlag(UnixFileMode.UserRead) ? 4 : 0) +

@@ -20,7 +20,7 @@ public class AuthorizationEnvironment
 internal struct AuthorizationItem
 {
     public IntPtr name;
-    public unsafe IntPtr valueLen;
+    public IntPtr valueLen;
     public IntPtr value;
     public int flags;
 

@@ -107,7 +107,7 @@ namespace Unity.Licensing.Platform.Permissions
         }
 
         /// <summary>
-        /// PermissionService
+        /// NeedToAskElevatedPermission
         /// If permission was set as we need to try at least once for setting permission.
         /// If asking elevate privilege only if can't write is set, then we only need to ask elevate permissions
         /// if we can't write.

@@ -250,7 +250,7 @@ namespace Unity.Licensing.Platform.SystemInfo
 
         /// <summary>
         ///     DeviceModel
-        ///     Returns the computer model & manufacturer
+        ///     Returns the computer model and manufacturer
         /// </summary>
         public static string DeviceModel
         {
@@ -278,10 +278,7 @@ namespace Unity.Licensing.Platform.SystemInfo
 
                                 if (string.IsNullOrEmpty(result))
                                 {
-                                    var viaCpuInfo = ProcessorType;
-                                    var viaRamInfo = PhysicalMemoryMB;
-
-                                    result = $"{viaCpuInfo} ({viaRamInfo} MB)";
+                                    result = $"{ProcessorType} ({PhysicalMemoryMB} MB)";
                                 }
                             }
                 }
